@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml.Linq;
+using System.Xml.XPath;
+using ATV212OpeartePresenters.Operate;
+using Operate.Common;
+using Operate.Model;
+using ParametersManager.Valorizations.Groups;
+using ParametersManager.Valorizations.Parameters;
+using Xunit;
+
+namespace ATV212OpeartePresenters.Tests
+{
+    /// <summary>
+    /// The operate tab as the frame drives it, through the start on src/ATV212.xml.
+    /// </summary>
+    public class OperateTabTests
+    {
+        private static readonly string DescriptionPath = Path.Combine(AppContext.BaseDirectory, "ATV212.xml");
+
+        #region Opening the tab
+
+        [Fact]
+        public void ShowListsTheDefaultsFirstAndTheCurrentGroupsOnRevisit()
+        {
+            BusinessPresenter presenter = ATV212OperatePresenterFactory.CreatePresenter(DescriptionPath);
+            presenter.ShowOperateTab();
+            BusinessModel model = presenter.BusinessModel;
+
+            Assert.Equal(new[] { "Monitoring_FD00", "Monitoring_FE03" }, model.CurrentMonitoringParameters.Keys);
+            Assert.Equal("Output frequency", model.CurrentMonitoringParameters["Monitoring_FD00"].LongLabel);
+            Assert.Equal("0", model.CurrentMonitoringParameters["Monitoring_FD00"].Value);
+
+            SettingParamControlInfo protection = model.CurrentSettingsParameters["Setting_F700"];
+            Assert.Equal("Unlocked", protection.Value);
+            Assert.Equal(ValueControlType.EnumDictionaryComboBox, protection.ValueControlType);
+            Assert.Equal(new[] { "Unlocked", "Locked" }, protection.EnumItems);
+            SettingParamControlInfo acceleration = model.CurrentSettingsParameters["Setting_F009"];
+            Assert.Equal("Acceleration time 1", acceleration.LongLabel);
+            Assert.Equal("100", acceleration.Value);
+            Assert.Equal(ValueControlType.Input, acceleration.ValueControlType);
+            Assert.True(acceleration.ValueControlEnabled);
+            Assert.False(model.CurrentSettingsParameters["Setting_F003"].ValueControlEnabled);
+
+            Assert.Equal(new[] { "InputOutputTerminal_F111", "InputOutputTerminal_F130", "InputOutputTerminal_FE36" }, model.CurrentIOParameters.Keys);
+            Assert.IsType<IOBitParamControlInfo>(model.CurrentIOParameters["InputOutputTerminal_F130"]);
+            Assert.IsType<IOAnalogParamControlInfo>(model.CurrentIOParameters["InputOutputTerminal_FE36"]);
+            Assert.Equal("Forward run", model.CurrentIOParameters["InputOutputTerminal_F111"].Value);
+
+            IGroup currentMonitoring = presenter.DeviceModel.GetGroup("OperateMonitoringCurrentParameters");
+            IGroup currentSettings = presenter.DeviceModel.GetGroup("OperateSettingsCurrentParameters");
+            Assert.Equal(new[] { "FD00", "FE03" }, Codes(currentMonitoring));
+            Assert.Equal(new[] { "F700", "F003", "F009", "F012", "F111" }, Codes(currentSettings));
+
+            currentMonitoring.RemoveParameter("FE03");
+            currentSettings.RemoveParameter("F009");
+            presenter.ShowOperateTab();
+
+            Assert.Equal(new[] { "Monitoring_FD00" }, presenter.BusinessModel.CurrentMonitoringParameters.Keys);
+            Assert.Equal(new[] { "Setting_F700", "Setting_F003", "Setting_F012", "Setting_F111" }, presenter.BusinessModel.CurrentSettingsParameters.Keys);
+        }
+
+        [Fact]
+        public void MissingF700ValueOrSupportedMonitoringGroupLeavesThatListUnset()
+        {
+            BusinessModel withoutF700Value = ShowWithout("//Parameter[@Id='F700']/Attribute[@Name='Value']");
+            Assert.Null(withoutF700Value.CurrentSettingsParameters);
+            Assert.NotNull(withoutF700Value.CurrentMonitoringParameters);
+
+            BusinessModel withoutSupportedMonitoring = ShowWithout("//Group[@Name='OperateMonitoringSupportedParameters']");
+            Assert.Null(withoutSupportedMonitoring.CurrentMonitoringParameters);
+            Assert.NotNull(withoutSupportedMonitoring.CurrentSettingsParameters);
+        }
+        #endregion
+
+        #region Helpers
+
+        private static List<string> Codes(IGroup group)
+        {
+            List<string> codes = new List<string>();
+            foreach (IParameter parameter in group.GetParameters())
+            {
+                codes.Add(parameter.Id);
+            }
+            return codes;
+        }
+
+        /// <summary>
+        /// Opens the tab on a copy of the description without the element the path selects.
+        /// </summary>
+        private static BusinessModel ShowWithout(string path)
+        {
+            XDocument description = XDocument.Load(DescriptionPath);
+            description.XPathSelectElement(path).Remove();
+            string copyPath = Path.GetTempFileName();
+            description.Save(copyPath);
+
+            BusinessPresenter presenter = ATV212OperatePresenterFactory.CreatePresenter(copyPath);
+            File.Delete(copyPath);
+            presenter.ShowOperateTab();
+            return presenter.BusinessModel;
+        }
+        #endregion
+    }
+}
