@@ -465,7 +465,7 @@ namespace ATV212OpeartePresenters.Operate
                         {
                             if (mutableSettingParameterIds.Contains(modelSettingsParam.Code))
                             {
-                                modelSettingsParam.ValueControlEnabled = !GatingOffHappened();
+                                modelSettingsParam.ValueControlEnabled = GatingOffHappened();
                             }
                             else
                                 modelSettingsParam.ValueControlEnabled = true;
