@@ -3,6 +3,8 @@ using System.IO;
 using ATV212OpeartePresenters.Operate;
 using Operate.Common;
 using Operate.Model;
+using ParametersManager.Valorizations.Attributes;
+using ParametersManager.Valorizations.Parameters;
 
 namespace ATV212OperateExample
 {
@@ -28,6 +30,8 @@ namespace ATV212OperateExample
 
                 if (words[0] == "show" && words.Length == 1)
                     Show();
+                else if (words[0] == "set" && words.Length == 4)
+                    Set(words[1], words[2], words[3]);
                 else
                     Console.WriteLine("Unknown command: " + line);
             }
@@ -54,6 +58,19 @@ namespace ATV212OperateExample
             }
             foreach (ParamControlInfo info in model.CurrentIOParameters.Values)
                 Console.WriteLine(Describe(info));
+        }
+
+        /// <summary>
+        /// The drive reports a new value of an attribute of a RAM parameter.
+        /// </summary>
+        private static void Set(string code, string attributeName, string value)
+        {
+            IParameter parameter = presenter.DeviceModel.GetConfiguration("RAM").GetParameter(code);
+            IAttribute attribute = parameter == null ? null : parameter.GetAttribute(attributeName);
+            if (attribute == null)
+                Console.WriteLine("Unknown code or attribute: " + code + " " + attributeName);
+            else
+                attribute.Value = value;
         }
 
         /// <summary>

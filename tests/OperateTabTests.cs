@@ -24,8 +24,7 @@ namespace ATV212OpeartePresenters.Tests
         [Fact]
         public void ShowListsTheDefaultsFirstAndTheCurrentGroupsOnRevisit()
         {
-            BusinessPresenter presenter = ATV212OperatePresenterFactory.CreatePresenter(DescriptionPath);
-            presenter.ShowOperateTab();
+            BusinessPresenter presenter = Open();
             BusinessModel model = presenter.BusinessModel;
 
             Assert.Equal(new[] { "Monitoring_FD00", "Monitoring_FE03" }, model.CurrentMonitoringParameters.Keys);
@@ -74,7 +73,73 @@ namespace ATV212OpeartePresenters.Tests
         }
         #endregion
 
+        #region Live changes
+
+        [Fact]
+        public void LinkedChangesAreSentOncePerShownControl()
+        {
+            BusinessPresenter presenter = Open();
+            presenter.ShowOperateTab();
+            List<string> sent = Record(presenter);
+
+            Set(presenter, "FD00", "Value", "5000");
+            Assert.Equal(new[] { "Monitoring_FD00 = 5000" }, sent);
+
+            sent.Clear();
+            Set(presenter, "F111", "Value", "3");
+            Assert.Equal("Setting_F111 = Reverse run, enabled", sent[0]);
+            Assert.Contains("InputOutputTerminal_F111 = Reverse run", sent);
+
+            sent.Clear();
+            Set(presenter, "F012", "RangeChanged", "1");
+            Assert.Equal(new[] { "Setting_F012 = 5000, enabled" }, sent);
+        }
+
+        [Fact]
+        public void NullIdOrValueUnknownPrefixAndTerminalWithoutControlSendNothing()
+        {
+            BusinessPresenter presenter = Open();
+            List<string> sent = Record(presenter);
+
+            presenter.BusinessModel.NotificationLinkedDataHasChanged(null, "1");
+            presenter.BusinessModel.NotificationLinkedDataHasChanged("Monitoring_FD00", null);
+            presenter.BusinessModel.NotificationLinkedDataHasChanged("Other_FD00", "1");
+            Set(presenter, "FD06", "Value", "1");
+            Assert.Empty(sent);
+        }
+        #endregion
+
         #region Helpers
+
+        private static BusinessPresenter Open()
+        {
+            BusinessPresenter presenter = ATV212OperatePresenterFactory.CreatePresenter(DescriptionPath);
+            presenter.ShowOperateTab();
+            return presenter;
+        }
+
+        /// <summary>
+        /// Records each control sent to the HMI as "id = value", with a setting's enabled state.
+        /// </summary>
+        private static List<string> Record(BusinessPresenter presenter)
+        {
+            List<string> sent = new List<string>();
+            presenter.InfoSentToHMI += delegate (string command, ParamControlInfo info)
+            {
+                Assert.Equal("SetControlValue", command);
+                SettingParamControlInfo setting = info as SettingParamControlInfo;
+                sent.Add(info.Id + " = " + info.Value + (setting == null ? "" : setting.ValueControlEnabled ? ", enabled" : ", disabled"));
+            };
+            return sent;
+        }
+
+        /// <summary>
+        /// The drive reports a new value of an attribute.
+        /// </summary>
+        private static void Set(BusinessPresenter presenter, string code, string attributeName, string value)
+        {
+            presenter.DeviceModel.GetConfiguration("RAM").GetParameter(code).GetAttribute(attributeName).Value = value;
+        }
 
         private static List<string> Codes(IGroup group)
         {
