@@ -32,6 +32,10 @@ namespace ATV212OperateExample
                     Show();
                 else if (words[0] == "set" && words.Length == 4)
                     Set(words[1], words[2], words[3]);
+                else if (words[0] == "gatingoff" && words.Length == 2 && (words[1] == "on" || words[1] == "off"))
+                    presenter.GatingOff = words[1] == "on";
+                else if (words[0] == "sync" && words.Length == 1)
+                    presenter.NotifySynchronizedAttributeValueChange();
                 else
                     Console.WriteLine("Unknown command: " + line);
             }

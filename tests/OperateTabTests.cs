@@ -109,6 +109,46 @@ namespace ATV212OpeartePresenters.Tests
         }
         #endregion
 
+        #region Write protection, gating-off and sync
+
+        [Fact]
+        public void F700AndGatingOffSetWhichSettingsAreEnabled()
+        {
+            BusinessPresenter presenter = Open();
+            List<string> sent = Record(presenter);
+
+            Set(presenter, "F700", "Value", "1");
+            Assert.Contains("Setting_F009 = 100, disabled", sent);
+            Assert.Contains("Setting_F003 = Control panel, disabled", sent);
+
+            sent.Clear();
+            Set(presenter, "F700", "Value", "0");
+            Assert.Contains("Setting_F009 = 100, enabled", sent);
+            Assert.Contains("Setting_F003 = Control panel, disabled", sent);
+
+            sent.Clear();
+            presenter.GatingOff = true;
+            Assert.Equal(new[] { "Setting_F003 = Control panel, enabled" }, sent);
+
+            sent.Clear();
+            presenter.GatingOff = false;
+            Assert.Equal(new[] { "Setting_F003 = Control panel, disabled" }, sent);
+        }
+
+        [Fact]
+        public void SyncSendsEveryShownSettingAndOtherF700ValuesKeepTheEnabledStates()
+        {
+            BusinessPresenter presenter = Open();
+            Set(presenter, "F700", "Value", "1");
+            Set(presenter, "F700", "Value", "2");
+            List<string> sent = Record(presenter);
+
+            presenter.NotifySynchronizedAttributeValueChange();
+            Assert.Equal(new[] { "Setting_F700 = 2, disabled", "Setting_F003 = Control panel, disabled", "Setting_F009 = 100, disabled",
+                "Setting_F012 = 5000, disabled", "Setting_F111 = Forward run, disabled" }, sent);
+        }
+        #endregion
+
         #region Helpers
 
         private static BusinessPresenter Open()
