@@ -20,6 +20,7 @@ namespace ATV212OperateExample
         {
             presenter = ATV212OperatePresenterFactory.CreatePresenter(Path.Combine(AppContext.BaseDirectory, "ATV212.xml"));
             presenter.InfoSentToHMI += new Action<string, ParamControlInfo>(OnInfoSentToHMI);
+            presenter.ParameterChanged += new EventHandler(OnParameterChanged);
 
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -36,6 +37,8 @@ namespace ATV212OperateExample
                     presenter.GatingOff = words[1] == "on";
                 else if (words[0] == "sync" && words.Length == 1)
                     presenter.NotifySynchronizedAttributeValueChange();
+                else if (words[0] == "remove" && words.Length == 2 && presenter.BusinessModel != null)
+                    Remove(words[1]);
                 else
                     Console.WriteLine("Unknown command: " + line);
             }
@@ -44,6 +47,19 @@ namespace ATV212OperateExample
         private static void OnInfoSentToHMI(string command, ParamControlInfo info)
         {
             Console.WriteLine(command + " " + Describe(info));
+        }
+
+        private static void OnParameterChanged(object sender, EventArgs e)
+        {
+            Console.WriteLine("ParameterChanged");
+        }
+
+        private static void Remove(string controlId)
+        {
+            if (controlId.StartsWith("Monitoring_"))
+                presenter.BusinessModel.UnlinkMonitoringParameterNotifications(controlId);
+            else
+                presenter.BusinessModel.UnlinkSettingParameterNotifications(controlId);
         }
 
         private static void Show()

@@ -149,6 +149,47 @@ namespace ATV212OpeartePresenters.Tests
         }
         #endregion
 
+        #region Removing controls
+
+        [Fact]
+        public void RemovedControlsLeaveTheTabForGood()
+        {
+            BusinessPresenter presenter = Open();
+            int changes = 0;
+            presenter.ParameterChanged += delegate { changes++; };
+            List<string> sent = Record(presenter);
+
+            presenter.BusinessModel.UnlinkMonitoringParameterNotifications("Monitoring_FE03");
+            presenter.BusinessModel.UnlinkSettingParameterNotifications("Setting_F012");
+            Set(presenter, "FE03", "Value", "12");
+            Set(presenter, "F012", "RangeChanged", "1");
+            Assert.Empty(sent);
+            Assert.Equal(2, changes);
+
+            presenter.ShowOperateTab();
+            Assert.Equal(new[] { "Monitoring_FD00" }, presenter.BusinessModel.CurrentMonitoringParameters.Keys);
+            Assert.DoesNotContain("Setting_F012", presenter.BusinessModel.CurrentSettingsParameters.Keys);
+        }
+
+        [Fact]
+        public void UnknownIdOnlyLosesItsLinksAndEmptyIdDoesNothing()
+        {
+            BusinessPresenter presenter = Open();
+            int changes = 0;
+            presenter.ParameterChanged += delegate { changes++; };
+            List<string> sent = Record(presenter);
+
+            presenter.BusinessModel.UnlinkSettingParameterNotifications("InputOutputTerminal_FE36");
+            presenter.BusinessModel.UnlinkMonitoringParameterNotifications(null);
+            presenter.BusinessModel.UnlinkSettingParameterNotifications("");
+            Set(presenter, "FE36", "Value", "512");
+            Set(presenter, "FD00", "Value", "5000");
+            Assert.Equal(new[] { "Monitoring_FD00 = 5000" }, sent);
+            Assert.Equal(0, changes);
+            Assert.Equal(3, presenter.BusinessModel.CurrentIOParameters.Count);
+        }
+        #endregion
+
         #region Helpers
 
         private static BusinessPresenter Open()
