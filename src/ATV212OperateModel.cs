@@ -235,6 +235,15 @@ namespace ATV212OpeartePresenters.Operate
         }
 
         /// <summary>
+        /// A fresh model subscribes again, so this one's F700 handler is dropped.
+        /// </summary>
+        protected override void OnRelease()
+        {
+            if (paramF700Attrib != null)
+                paramF700Attrib.ValueChanged -= new IAttributeValueChangedHandler(paramF700Attrib_ValueChanged);
+        }
+
+        /// <summary>
         /// Re-evaluates every supported setting, not only the displayed ones; for settings not
         /// shown, the update finds no entry and changes nothing.
         /// </summary>

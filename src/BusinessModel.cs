@@ -122,6 +122,11 @@ namespace Operate.Model
         {
             OnSynchronizedAttributeValueChange();
         }
+
+        internal void Release()
+        {
+            OnRelease();
+        }
         #endregion
 
         #region Protected Methods
@@ -130,6 +135,13 @@ namespace Operate.Model
         /// Runs after the frame synchronized the attribute values with the drive.
         /// </summary>
         protected virtual void OnSynchronizedAttributeValueChange()
+        {
+        }
+
+        /// <summary>
+        /// Runs when the presenter replaces the model; drops what the model subscribed itself.
+        /// </summary>
+        protected virtual void OnRelease()
         {
         }
 

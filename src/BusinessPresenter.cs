@@ -54,10 +54,12 @@ namespace Operate.Model
         public abstract BusinessModel InitializeBusinessModel();
 
         /// <summary>
-        /// Drops every link and opens the tab with a fresh model.
+        /// Drops every link, releases the old model and opens the tab with a fresh model.
         /// </summary>
         public void ShowOperateTab()
         {
+            if (BusinessModel != null)
+                BusinessModel.Release();
             foreach (string controlId in new List<string>(links.Keys))
             {
                 UnRegisterLink(controlId);
