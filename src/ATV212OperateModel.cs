@@ -155,8 +155,8 @@ namespace ATV212OpeartePresenters.Operate
                             {
                                 foreach (var parameter in defaultMonitoringParamList)
                                 {
-                                    string analogParamId = AddMonitoringParameter(parameter.Id);
-                                    UpdateMonitoringParameterInfo(analogParamId);
+                                    string monitoringParamId = AddMonitoringParameter(parameter.Id);
+                                    UpdateMonitoringParameterInfo(monitoringParamId);
                                 }
                             }
                         }
