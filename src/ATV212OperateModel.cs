@@ -576,14 +576,14 @@ namespace ATV212OpeartePresenters.Operate
                     info.LongLabel = labelAttribute.AsString();
                 }
 
-                if ((info as IOAnalogParamControlInfo) != null)
+                if (info is IOAnalogParamControlInfo)
                 {
                     //If the parameter is an analog, then it has RegisterBit attribute
                     //so we need to register this attribute too because the ranges change sometimes.
                     var analogAttribute = IOAnalogParametersGroup.GetParameter(parameterId).GetAttribute("RegisterBit");
                     if (analogAttribute != null)
                     {
-                        RegisterLinker(info.Id + "_Analog", (IAttribute)analogAttribute);
+                        RegisterLinker(info.Id + "_Analog", analogAttribute);
                     }
                 }
 
