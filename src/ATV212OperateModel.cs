@@ -76,10 +76,7 @@ namespace ATV212OpeartePresenters.Operate
             {
                 // The code is whatever follows the prefix: "Setting_F201" gives "F201". For a
                 // range id the "_Range" suffix stays in it, but that branch does not use the code.
-                int start = "Setting_".Length;
-                int count = controlId.Length - start;
-
-                string parameterId = controlId.Substring(start, count);
+                string parameterId = controlId.Substring("Setting_".Length);
 
                 // Range ids are checked before plain setting ids, because both share the
                 // "Setting_" prefix.
@@ -522,12 +519,10 @@ namespace ATV212OpeartePresenters.Operate
         /// </summary>
         protected override string AddIOParameter(string parameterId)
         {
-            string id = null;
-
             if (string.IsNullOrEmpty(parameterId))
-                return id;
+                return null;
 
-            id = "InputOutputTerminal_" + parameterId;
+            string id = "InputOutputTerminal_" + parameterId;
 
             if (!CurrentIOParameters.ContainsKey(id))
             {
