@@ -134,8 +134,7 @@ namespace ATV212OpeartePresenters.Operate
 
                         if (supportedMonitoringParamList != null)
                         {
-                            // The capacity is the supported count, which limits how many controls
-                            // can be shown.
+                            // The supported count is only the starting capacity; it limits nothing.
                             currentMonitoringParameters = new Dictionary<string, ParamControlInfo>(supportedMonitoringParamList.Count);
 
                             IList<IParameter> defaultMonitoringParamList;
